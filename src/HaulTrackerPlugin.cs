@@ -370,7 +370,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
     {
         public static void Postfix(
             ValuableObject __instance,
-            PhotonMessageInfo __info)
+            PhotonMessageInfo _info)
         {
             if (_fCurValue == null)
                 return;
@@ -383,7 +383,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
 
             // Sender is null when the RPC runs locally, so the value is credited to the local
             // player.
-            int actor = __info.Sender?.ActorNumber
+            int actor = _info.Sender?.ActorNumber
                        ?? PhotonNetwork.LocalPlayer.ActorNumber;
 
             Get(actor).haul += (long)fv;
@@ -395,7 +395,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
     {
         public static void Postfix(
             ValuableObject __instance,
-            PhotonMessageInfo __info)
+            PhotonMessageInfo _info)
         {
             if (_fCurValue == null)
                 return;
@@ -404,7 +404,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
             if (!(value is float fv))
                 return;
 
-            int actor = __info.Sender?.ActorNumber
+            int actor = _info.Sender?.ActorNumber
                        ?? PhotonNetwork.LocalPlayer.ActorNumber;
 
             Get(actor).haul -= (long)fv;
