@@ -330,6 +330,9 @@ public class HaulTrackerPlugin : BaseUnityPlugin
                 $"全局损失: ${_valueLost}"
             };
 
+        foreach (var p in _players.Values)
+            lines2.Add($"{p.name}: ${p.haul}");
+
         DrawRight(string.Join("\n", lines2));
     }
 

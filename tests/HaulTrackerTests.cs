@@ -70,4 +70,40 @@ public class HaulTrackerTests
         new ValuableObject { dollarValueCurrent = 2000.6f };
         Assert.EndsWith("=== 经济面板 ===\n已提交: $3200 / 目标 $5000\n还差: $1800\n图上剩余: $3000\n", Frame());
     }
+
+    [Fact]
+    public void PatchesCreditTheRpcSenderElseTheLocalPlayer()
+    {
+        var director = Level(Avatar(1, "Ann"), Avatar(2, "Bo"));
+        new ExtractionPoint();
+        PhotonNetwork.NickName = "Nick";
+        Frame();
+        var vase = new ValuableObject { dollarValueCurrent = 800 };
+        var fromBo = new PhotonMessageInfo { Sender = new Photon.Realtime.Player { ActorNumber = 2 } };
+        vase.AddToDollarHaulListRPC(fromBo);
+        vase.AddToDollarHaulListRPC();
+        vase.AddToDollarHaulList();
+        vase.dollarValueCurrent = 300;
+        vase.RemoveFromDollarHaulList();
+        vase.RemoveFromDollarHaulListRPC(fromBo);
+        director.currentState = GameState.RunEnd;
+        Assert.EndsWith("\nAnn: $1300\nBo: $500\n", Frame());
+    }
+
+    [Fact]
+    public void RecapListsEachPlayersHaulUnderTheNicknameTheAvatarNameOrAPlaceholder()
+    {
+        var director = Level(Avatar(1, "ann_local"), Avatar(2, "Bo"), Avatar(3, ""));
+        new ExtractionPoint();
+        PhotonNetwork.InRoom = true;
+        PhotonNetwork.NickName = "Ann";
+        Frame();
+        new ValuableObject { dollarValueCurrent = 850 }.AddToDollarHaulList();
+        var info = new PhotonMessageInfo { Sender = new Photon.Realtime.Player { ActorNumber = 2 } };
+        var clock = new ValuableObject { dollarValueCurrent = 1200 };
+        clock.AddToDollarHaulListRPC(info);
+        clock.RemoveFromDollarHaulListRPC(info);
+        director.currentState = GameState.RunEnd;
+        Assert.EndsWith("\nAnn: $850\nBo: $0\nP3: $0\n", Frame());
+    }
 }
