@@ -43,10 +43,10 @@ public class HaulTrackerTests
         return director;
     }
 
-    private static PlayerAvatar Avatar(int actor, string name = null, float x = 0) => new PlayerAvatar
+    private static PlayerAvatar Avatar(int actor, string name = null) => new PlayerAvatar
     {
         photonView = new PhotonView { OwnerActorNr = actor },
-        playerTransform = new Transform { position = new Vector3(x, 0, 0) },
+        playerTransform = new Transform(),
         playerName = name
     };
 
@@ -72,9 +72,9 @@ public class HaulTrackerTests
     }
 
     [Fact]
-    public void PatchesCreditTheRpcSenderElseTheLocalPlayer()
+    public void RecapListsThePatchesCreditsToTheRpcSenderElseTheLocalPlayer()
     {
-        var director = Level(Avatar(1, "Ann"), Avatar(2, "Bo"));
+        var director = Level(Avatar(1, "Ann"), Avatar(2, "Bo"), Avatar(3, ""));
         new ExtractionPoint();
         PhotonNetwork.NickName = "Nick";
         Frame();
@@ -87,23 +87,124 @@ public class HaulTrackerTests
         vase.RemoveFromDollarHaulList();
         vase.RemoveFromDollarHaulListRPC(fromBo);
         director.currentState = GameState.RunEnd;
-        Assert.EndsWith("\nAnn: $1300\nBo: $500\n", Frame());
+        Assert.EndsWith("\nAnn: $1300\nBo: $500\nP3: $0\n", Frame());
     }
 
     [Fact]
-    public void RecapListsEachPlayersHaulUnderTheNicknameTheAvatarNameOrAPlaceholder()
+    public void InARoomTheLocalPlayerIsNamedByTheNickname()
     {
-        var director = Level(Avatar(1, "ann_local"), Avatar(2, "Bo"), Avatar(3, ""));
+        var director = Level(Avatar(1, "ann_local"));
         new ExtractionPoint();
         PhotonNetwork.InRoom = true;
         PhotonNetwork.NickName = "Ann";
         Frame();
-        new ValuableObject { dollarValueCurrent = 850 }.AddToDollarHaulList();
-        var info = new PhotonMessageInfo { Sender = new Photon.Realtime.Player { ActorNumber = 2 } };
-        var clock = new ValuableObject { dollarValueCurrent = 1200 };
-        clock.AddToDollarHaulListRPC(info);
-        clock.RemoveFromDollarHaulListRPC(info);
         director.currentState = GameState.RunEnd;
-        Assert.EndsWith("\nAnn: $850\nBo: $0\nP3: $0\n", Frame());
+        Assert.EndsWith("\nAnn: $0\n", Frame());
+    }
+
+    [Fact]
+    public void LanguageIsEnglishOnlyForExactlyEnglish()
+    {
+        var director = Level(Avatar(1));
+        new ExtractionPoint();
+        try
+        {
+            Load("English");
+            Assert.EndsWith("=== Economy Panel ===\nSubmitted: $0 / Goal: $0\nRemaining: $0\nOn Map: $0\n", Frame());
+            Load("english");
+            Assert.Contains("=== 经济面板 ===", Frame());
+            Load("English");
+            director.currentState = GameState.RunEnd;
+            Assert.EndsWith("=== Run Recap ===\nTotal Haul: $0\nTotal Loss: $0\nP1: $0\n", Frame());
+        }
+        finally
+        {
+            Load(null);
+        }
+    }
+
+    [Fact]
+    public void ExtractionPanelReadsTheNearestPointOrTheLargerHudValue()
+    {
+        var director = Level(Avatar(1));
+        new ExtractionPoint { haulGoal = 9000, transform = { position = new Vector3(50, 0, 0) } };
+        new ExtractionPoint { haulGoal = 5000, haulCurrent = 6000, transform = { position = new Vector3(10, 0, 0) } };
+        HaulUI.instance = new HaulUI { currentHaulValue = 100 };
+        Assert.Contains("$6000 / 目标 $5000\n还差: $0\n", Frame());
+        HaulUI.instance.currentHaulValue = 7000;
+        Assert.Contains("$7000 / 目标 $5000\n", Frame());
+        PlayerAvatar.instance = null;
+        Assert.Contains("$7000 / 目标 $9000\n还差: $2000\n", Frame());
+        director.LevelCompleted = true;
+        Assert.Contains("$0 / 目标 $0\n还差: $0\n", Frame());
+    }
+
+    [Fact]
+    public void ExtractionPanelIsHiddenWithoutPointOrPlayersAndInTheShop()
+    {
+        var director = Level(Avatar(1));
+        Assert.Empty(Frame());
+        new ExtractionPoint();
+        ShopKeeper.instance = new ShopKeeper();
+        Assert.Empty(Frame());
+        ShopKeeper.instance = null;
+        director.PlayerList.Clear();
+        Assert.Empty(Frame());
+    }
+
+    [Fact]
+    public void ScansRunAtMostOnceASecond()
+    {
+        Level(Avatar(1));
+        var point = new ExtractionPoint();
+        Frame();
+        point.haulCurrent = 100;
+        Assert.Contains("已提交: $0 /", Frame(0.5f));
+        Assert.Contains("已提交: $100 /", Frame(0.5f));
+    }
+
+    [Fact]
+    public void ValueLostAddsDropsOfMoreThanOneFromTheLastValueSeen()
+    {
+        var director = Level(Avatar(1));
+        new ExtractionPoint();
+        var vase = new ValuableObject();
+        foreach (float value in new[] { 1000f, 850f, 849f, 900f, 800f })
+        {
+            vase.dollarValueCurrent = value;
+            Frame();
+        }
+        director.currentState = GameState.RunEnd;
+        Assert.Contains("全局损失: $250\n", Frame());
+    }
+
+    [Fact]
+    public void RecapShowsAtTheRunsEndTheHaulWithTheSubmissionAddedOnceOnCompletion()
+    {
+        var director = Level(Avatar(1));
+        new ExtractionPoint { haulCurrent = 2000 };
+        Frame();
+        director.LevelCompleted = true;
+        Frame();
+        director.currentState = GameState.Leaving;
+        Assert.Empty(Frame());
+        director.currentState = GameState.RunOver;
+        Assert.EndsWith("=== 本局结算 ===\n全局搬运: $4000\n全局损失: $0\nP1: $0\n", Frame());
+    }
+
+    [Fact]
+    public void LoadingClearsTheTotalsTheLossAndThePlayers()
+    {
+        var director = Level(Avatar(1));
+        new ExtractionPoint { haulCurrent = 700 };
+        var vase = new ValuableObject { dollarValueCurrent = 1000 };
+        Frame();
+        vase.dollarValueCurrent = 500;
+        vase.AddToDollarHaulList();
+        Frame();
+        director.currentState = GameState.Loaded;
+        Frame();
+        director.currentState = GameState.RunEnd;
+        Assert.EndsWith("=== 本局结算 ===\n全局搬运: $0\n全局损失: $0\n", Frame());
     }
 }
