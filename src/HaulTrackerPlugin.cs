@@ -121,10 +121,10 @@ public class HaulTrackerPlugin : BaseUnityPlugin
             return;
         }
 
-        // capture final haul after completion
+        // capture final haul after completion; the running total may already hold it
         if (d.LevelCompleted && !_captured)
         {
-            _totalHaul += _submitted;
+            _totalHaul = System.Math.Max(_totalHaul, _submitted);
             _captured = true;
         }
 

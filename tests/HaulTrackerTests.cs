@@ -179,7 +179,7 @@ public class HaulTrackerTests
     }
 
     [Fact]
-    public void RecapShowsAtTheRunsEndTheHaulWithTheSubmissionAddedOnceOnCompletion()
+    public void RecapShowsAtTheRunsEndTheHaulWithTheSubmissionCountedOnceOnCompletion()
     {
         var director = Level(Avatar(1));
         new ExtractionPoint { haulCurrent = 2000 };
@@ -189,7 +189,7 @@ public class HaulTrackerTests
         director.currentState = GameState.Leaving;
         Assert.Empty(Frame());
         director.currentState = GameState.RunOver;
-        Assert.EndsWith("=== 本局结算 ===\n全局搬运: $4000\n全局损失: $0\nP1: $0\n", Frame());
+        Assert.EndsWith("=== 本局结算 ===\n全局搬运: $2000\n全局损失: $0\nP1: $0\n", Frame());
     }
 
     [Fact]
