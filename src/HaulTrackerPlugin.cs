@@ -24,8 +24,8 @@ public class HaulTrackerPlugin : BaseUnityPlugin
     private bool IsEnglish => Language != null && Language.Value == "English";
 
     // per-player stats
-    private class P { public long haul; public string name = "?"; }
-    private static readonly Dictionary<int, P> _players = new Dictionary<int, P>();
+    private class PlayerStats { public long haul; public string name = "?"; }
+    private static readonly Dictionary<int, PlayerStats> _players = new Dictionary<int, PlayerStats>();
     private static readonly Dictionary<int, float> _lastValue = new Dictionary<int, float>();
 
     /// <summary>
@@ -68,11 +68,11 @@ public class HaulTrackerPlugin : BaseUnityPlugin
     /// Creates an entry on first use, with a placeholder name such as "P3" until a real name is
     /// read.
     /// </summary>
-    private static P Get(int actor)
+    private static PlayerStats Get(int actor)
     {
         if (!_players.TryGetValue(actor, out var p))
         {
-            p = new P { name = "P" + actor };
+            p = new PlayerStats { name = "P" + actor };
             _players[actor] = p;
         }
         return p;
