@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace HaulTracker;
 
-[BepInPlugin("norlevik.haultracker", "HaulTracker", "0.2.0")]
+[BepInPlugin(GUID, MODNAME, VERSION)]
 public class HaulTrackerPlugin : BaseUnityPlugin
 {
     public const string GUID = "norlevik.haultracker";
