@@ -167,9 +167,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
         ExtractionPoint ep = null;
         float best = float.MaxValue;
 
-        var pts = FindObjectsOfType<ExtractionPoint>(true);
-
-        foreach (var p in pts)
+        foreach (var p in FindObjectsOfType<ExtractionPoint>(true))
         {
             // Without a local avatar there is no distance to compare, so the first point found is
             // used.
@@ -221,9 +219,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
 
         if (_fCurValue != null)
         {
-            var vs = FindObjectsOfType<ValuableObject>();
-
-            foreach (var v in vs)
+            foreach (var v in FindObjectsOfType<ValuableObject>())
             {
                 if (v == null) continue;
 
@@ -378,10 +374,9 @@ public class HaulTrackerPlugin : BaseUnityPlugin
             if (_fCurValue == null)
                 return;
 
-            object value = _fCurValue.GetValue(__instance);
             // The pattern check returns early if the field holds anything but a float, so the
             // unboxing never throws.
-            if (!(value is float fv))
+            if (!(_fCurValue.GetValue(__instance) is float fv))
                 return;
 
             // Sender is null when the RPC runs locally, so the value is credited to the local
@@ -403,8 +398,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
             if (_fCurValue == null)
                 return;
 
-            object value = _fCurValue.GetValue(__instance);
-            if (!(value is float fv))
+            if (!(_fCurValue.GetValue(__instance) is float fv))
                 return;
 
             int actor = _info.Sender?.ActorNumber
@@ -422,8 +416,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
             if (_fCurValue == null)
                 return;
 
-            object value = _fCurValue.GetValue(__instance);
-            if (!(value is float fv))
+            if (!(_fCurValue.GetValue(__instance) is float fv))
                 return;
 
             int actor = PhotonNetwork.LocalPlayer.ActorNumber;
@@ -440,8 +433,7 @@ public class HaulTrackerPlugin : BaseUnityPlugin
             if (_fCurValue == null)
                 return;
 
-            object value = _fCurValue.GetValue(__instance);
-            if (!(value is float fv))
+            if (!(_fCurValue.GetValue(__instance) is float fv))
                 return;
 
             int actor = PhotonNetwork.LocalPlayer.ActorNumber;
